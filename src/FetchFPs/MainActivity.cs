@@ -23,7 +23,7 @@ namespace FetchFPs
         private string m_sFP1FileNameWSQ = "";
         private string m_sFP2FileNameBMP = "";
         private string m_sFP2FileNameWSQ = "";
-        private string m_sAllowedFingers = "RT,RI,RM,RR,RL,LT,LI,LM,LR,LT";
+        private string m_sAllowedFingers = "RT,RI,RM,RR,RL,LT,LI,LM,LR,LL";
         private string m_sFinger = string.Empty;
 
         private string m_sDeviceSerialNumber = "";

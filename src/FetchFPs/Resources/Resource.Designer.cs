@@ -77,6 +77,8 @@ namespace FetchFPs
             public const int scannercaptureib_righthand = 2130968604;
 
             public const int yes = 2130968605;
+
+            public const int mTitleActionBarFPCapture = 2130968606;
 			
 			static String()
 			{
@@ -109,7 +111,7 @@ namespace FetchFPs
             public const int activity_display_image = 2130903040;
 
             // aapt resource value: 0x7f030001
-            public const int activity_scanner_capture_ib = 2130903041;
+            public const int activity_scanner_capture_ibscan = 2130903041;
 
             // aapt resource value: 0x7f030002
             public const int Main = 2130903042;
@@ -161,31 +163,31 @@ namespace FetchFPs
 		public class Id
 		{
             // aapt resource value: 0x7f020000
-            public const int btnCapture = 2130837504;
+            public const int btnCaptureFPCapture = 2130837504;
 
             // aapt resource value: 0x7f020001
             public const int btnCaptureOne = 2130837505;
 
             // aapt resource value: 0x7f020002
-            public const int btnOK = 2130837506;
+            public const int btnOKFPCapture = 2130837506;
 
             // aapt resource value: 0x7f020003
             public const int imgImage = 2130837507;
 
             // aapt resource value: 0x7f020004
-            public const int imgPreview = 2130837508;
+            public const int imgPreviewFPCapture = 2130837508;
 
             // aapt resource value: 0x7f020005
             public const int infoLayout = 2130837509;
 
             // aapt resource value: 0x7f020006
-            public const int spinFinger = 2130837510;
+            public const int spinFingerFPCapture = 2130837510;
 
             // aapt resource value: 0x7f020007
             public const int txtFilePrefix = 2130837511;
 
             // aapt resource value: 0x7f020008
-            public const int txtInstructions = 2130837512;
+            public const int txtInstructionsFPCapture = 2130837512;
 			
 			static Id()
 			{
