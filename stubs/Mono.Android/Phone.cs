@@ -57,6 +57,7 @@ namespace Android.App
             s_oStack.Clear();
             Lines.Clear();
             App = oApp;
+            Android.Runtime.ResourceIdManager.UpdateIdValues();
             s_oMainThread = Thread.CurrentThread;
             System.Type oLauncher = oApp.GetTypes().First(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
             Start(new Intent(null, oLauncher), null, -1);
