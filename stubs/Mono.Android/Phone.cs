@@ -263,7 +263,7 @@ namespace Android.App
                     oView.m_sName ??= sOnClick;
                     MethodInfo oMethod = oActivity.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
                         .First(m => m.GetCustomAttribute<Java.Interop.ExportAttribute>()?.Name == sOnClick);
-                    oView.Click += (oSender, oArgs) => oMethod.Invoke(oActivity, new object[] { oSender });
+                    oView.Click += (oSender, oArgs) => oMethod.Invoke(oActivity, BindingFlags.DoNotWrapExceptions, null, new object[] { oSender }, null);
                 }
                 aoViews.Add(oView);
             }
