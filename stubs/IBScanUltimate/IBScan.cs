@@ -35,6 +35,7 @@ namespace Com.Integratedbiometrics.Ibscanultimate
         private const int USB_DEVICE_ID = 1001;
         private const string USB_DEVICE_NAME = "/dev/bus/usb/001/001";
 
+        private static readonly UsbDevice s_oUsbDevice = new UsbDevice(USB_DEVICE_ID, USB_VENDOR_ID, USB_DEVICE_NAME);
         private static readonly IBScan s_oInstance = new IBScan();
         private static readonly Handler s_oHandler = new Handler();
         private static IBScanDevice s_oOpenDevice;
@@ -42,7 +43,7 @@ namespace Com.Integratedbiometrics.Ibscanultimate
 
         static IBScan()
         {
-            UsbManager.s_oDevices[USB_DEVICE_NAME] = new UsbDevice(USB_DEVICE_ID, USB_VENDOR_ID, USB_DEVICE_NAME);
+            UsbManager.s_oDevices[USB_DEVICE_NAME] = s_oUsbDevice;
         }
 
         public class DeviceDesc : Java.Lang.Object
@@ -130,7 +131,7 @@ namespace Com.Integratedbiometrics.Ibscanultimate
         {
             if (IsPlugged)
                 return;
-            UsbManager.s_oDevices[USB_DEVICE_NAME] = new UsbDevice(USB_DEVICE_ID, USB_VENDOR_ID, USB_DEVICE_NAME);
+            UsbManager.s_oDevices[USB_DEVICE_NAME] = s_oUsbDevice;
             s_oHandler.Post(() =>
             {
                 s_oInstance.m_oListener?.ScanDeviceAttached(USB_DEVICE_ID);

@@ -177,11 +177,6 @@ namespace Android.Widget
     public class ProgressBar : View
     {
         public int Progress { get; set; }
-
-        internal override string Show()
-        {
-            return Progress + "%";
-        }
     }
 
     public class ImageView : View
