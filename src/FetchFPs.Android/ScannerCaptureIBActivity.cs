@@ -311,7 +311,10 @@ namespace FetchFPs
                         m_oBMP = m_lastImage.ToBitmap();
                         m_oWSQ = WsqUtilities.Compress(m_oBMP, 2f);
 
-                        iStatus = Common.writeFile(m_sFPFileNameBMP, m_lastImage.Buffer.ToArray(), ref m_sLastError);
+                        MemoryStream oStream = new MemoryStream();
+                        m_oBMP.Compress(Bitmap.CompressFormat.Png, 100, oStream);
+
+                        iStatus = Common.writeFile(m_sFPFileNameBMP, oStream.ToArray(), ref m_sLastError);
                         if (iStatus != 0)
                         {
                             return 1;

@@ -55,6 +55,16 @@ namespace FetchFPs.Tests
 
         private string Prefix => Text("txtFilePrefix");
 
+        private static byte[] Pixels(string sFile)
+        {
+            using (Image<L8> oPng = Image.Load<L8>(sFile))
+            {
+                byte[] pixels = new byte[oPng.Width * oPng.Height];
+                oPng.CopyPixelDataTo(pixels);
+                return pixels;
+            }
+        }
+
         private string[] Sent => Directory.Exists(m_sFioDir) ? Directory.GetFiles(m_sFioDir).Select(Path.GetFileName).ToArray() : new string[0];
 
         [Fact]
@@ -76,8 +86,8 @@ namespace FetchFPs.Tests
             Phone.Tap("btnOKFPCapture");
 
             Assert.IsType<MainActivity>(Phone.Top);
-            Assert.Equal(print, File.ReadAllBytes(Path.Combine(m_sFioDir, sPrefix + "RT.BMP")));
-            Assert.Equal(print, File.ReadAllBytes(Path.Combine(m_sFilesDir, "EmailFPs_fp1.BMP")));
+            Assert.Equal(print, Pixels(Path.Combine(m_sFioDir, sPrefix + "RT.BMP")));
+            Assert.Equal(print, Pixels(Path.Combine(m_sFilesDir, "EmailFPs_fp1.BMP")));
             Assert.True(File.Exists(Path.Combine(m_sFilesDir, "EmailFPs_fp1.WSQ")));
         }
 
@@ -103,7 +113,7 @@ namespace FetchFPs.Tests
             byte[] print = Finger(2);
             Phone.Tap("btnOKFPCapture");
 
-            Assert.Equal(print, File.ReadAllBytes(Path.Combine(m_sFioDir, Prefix + "RT.BMP")));
+            Assert.Equal(print, Pixels(Path.Combine(m_sFioDir, Prefix + "RT.BMP")));
         }
 
         [Fact]
@@ -191,12 +201,7 @@ namespace FetchFPs.Tests
             {
                 string sSuffix = iHalf == 0 ? "" : "2";
                 byte[] half = Enumerable.Range(0, 4).SelectMany(y => print.Skip(y * 6 + iHalf * 3).Take(3)).ToArray();
-                using (Image<L8> oPng = Image.Load<L8>(Path.Combine(m_sRoot, "FPFileNameBMP" + sSuffix)))
-                {
-                    byte[] pixels = new byte[12];
-                    oPng.CopyPixelDataTo(pixels);
-                    Assert.Equal(half, pixels);
-                }
+                Assert.Equal(half, Pixels(Path.Combine(m_sRoot, "FPFileNameBMP" + sSuffix)));
                 Assert.Equal(new byte[] { 0xFF, 0xA0, 0, 3, 0, 4 }.Concat(half).Concat(new byte[] { 0xFF, 0xA1 }), File.ReadAllBytes(Path.Combine(m_sRoot, "FPFileNameWSQ" + sSuffix)));
             }
         }
