@@ -294,16 +294,16 @@ namespace FetchFPs
                     }
 
                     // Delete existing files
-                    Java.IO.File OpenBitmap = new Java.IO.File(m_sFPFileNameBMP);
-                    if (OpenBitmap.Exists())
+                    Java.IO.File oFileBMP = new Java.IO.File(m_sFPFileNameBMP);
+                    if (oFileBMP.Exists())
                     {
-                        OpenBitmap.Delete();
+                        oFileBMP.Delete();
                     }
 
-                    Java.IO.File OpenWSQ = new Java.IO.File(m_sFPFileNameWSQ);
-                    if (OpenWSQ.Exists())
+                    Java.IO.File oFileWSQ = new Java.IO.File(m_sFPFileNameWSQ);
+                    if (oFileWSQ.Exists())
                     {
-                        OpenWSQ.Delete();
+                        oFileWSQ.Delete();
                     }
 
                     if (!m_bTwoFinger)
@@ -333,16 +333,16 @@ namespace FetchFPs
                     else if (m_bTwoFinger)
                     {
                         // Delete existing files
-                        OpenBitmap = new Java.IO.File(m_sFPFileNameBMP2);
-                        if (OpenBitmap.Exists())
+                        oFileBMP = new Java.IO.File(m_sFPFileNameBMP2);
+                        if (oFileBMP.Exists())
                         {
-                            OpenBitmap.Delete();
+                            oFileBMP.Delete();
                         }
 
-                        OpenWSQ = new Java.IO.File(m_sFPFileNameWSQ2);
-                        if (OpenWSQ.Exists())
+                        oFileWSQ = new Java.IO.File(m_sFPFileNameWSQ2);
+                        if (oFileWSQ.Exists())
                         {
-                            OpenWSQ.Delete();
+                            oFileWSQ.Delete();
                         }
 
                         m_oBMP = m_lastImageSplit1.ToBitmap();
@@ -1208,7 +1208,7 @@ namespace FetchFPs
         {
         }
 
-        public void DeviceImagePreviewAvailable(IBScanDevice DeviceImagePreviewAvailable, IBScanDevice.ImageData image)
+        public void DeviceImagePreviewAvailable(IBScanDevice device, IBScanDevice.ImageData image)
         {
             try
             {
@@ -1277,7 +1277,7 @@ namespace FetchFPs
             }
         }
 
-        public void DeviceImageResultAvailable(IBScanDevice p0, IBScanDevice.ImageData p1, IBScanDevice.ImageType p2, IBScanDevice.ImageData[] p3)
+        public void DeviceImageResultAvailable(IBScanDevice device, IBScanDevice.ImageData image, IBScanDevice.ImageType imageType, IBScanDevice.ImageData[] splitImageArray)
         {
         }
 
@@ -1316,15 +1316,15 @@ namespace FetchFPs
             }
         }
 
-        public void DevicePlatenStateChanged(IBScanDevice p0, IBScanDevice.PlatenState p1)
+        public void DevicePlatenStateChanged(IBScanDevice device, IBScanDevice.PlatenState platenState)
         {
         }
 
-        public void DevicePressedKeyButtons(IBScanDevice p0, int p1)
+        public void DevicePressedKeyButtons(IBScanDevice device, int pressedKeyButtons)
         {
         }
 
-        public void DeviceWarningReceived(IBScanDevice p0, IBScanException p1)
+        public void DeviceWarningReceived(IBScanDevice device, IBScanException warning)
         {
         }
         #endregion
@@ -1339,16 +1339,16 @@ namespace FetchFPs
             }
         }
 
-        public void ScanDeviceCountChanged(int p0)
+        public void ScanDeviceCountChanged(int deviceCount)
         {
             transitionToRefresh();
         }
 
-        public void ScanDeviceDetached(int p0)
+        public void ScanDeviceDetached(int deviceId)
         {
         }
 
-        public void ScanDeviceInitProgress(int p0, int p1)
+        public void ScanDeviceInitProgress(int deviceIndex, int progressValue)
         {
         }
 
@@ -1364,7 +1364,7 @@ namespace FetchFPs
             }
         }
 
-        public void ScanDevicePermissionGranted(int p0, bool p1)
+        public void ScanDevicePermissionGranted(int deviceId, bool granted)
         {
         }
         #endregion
