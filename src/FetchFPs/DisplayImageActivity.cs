@@ -38,8 +38,8 @@ namespace FetchFPs
             byte[] imageBytes = Intent.GetByteArrayExtra("Image");
 
             ImageView img = (ImageView)FindViewById(Resource.Id.imgImage);            
-            Bitmap  d = BitmapFactory.DecodeByteArray(imageBytes, 0, imageBytes.Length);
-            img.SetImageBitmap(d);
+            Bitmap oBitmap = BitmapFactory.DecodeByteArray(imageBytes, 0, imageBytes.Length);
+            img.SetImageBitmap(oBitmap);
             img.SetScaleType(ImageView.ScaleType.FitCenter);
 
             img.Click += delegate {

@@ -117,9 +117,9 @@ namespace FetchFPs
 
         protected override void OnActivityResult(int requestCode, [GeneratedEnum] Result resultCode, Intent data)
         {
-            string sGlobal = string.Empty;
-            string sFile = string.Empty;
-            byte[] data2 = null;
+            string sFileNameBMP = string.Empty;
+            string sFileNameWSQ = string.Empty;
+            byte[] oBMPBytes = null;
             
             string sFingerName = string.Empty;            
 
@@ -147,25 +147,25 @@ namespace FetchFPs
 
                 Common.makeToast(this, "Writing file to FIO: " + sFingerName, ToastLength.Short);
 
-                sGlobal = new Java.IO.File(m_oFilesDir, "EmailFPs_fp1.BMP").AbsolutePath;
-                sFile = new Java.IO.File(m_oFilesDir, "EmailFPs_fp1.WSQ").AbsolutePath;
+                sFileNameBMP = new Java.IO.File(m_oFilesDir, "EmailFPs_fp1.BMP").AbsolutePath;
+                sFileNameWSQ = new Java.IO.File(m_oFilesDir, "EmailFPs_fp1.WSQ").AbsolutePath;
 
                 Java.IO.File f;
                 f = new Java.IO.File(sTempFileNameBMP);
-                f.RenameTo(new Java.IO.File(sGlobal));
+                f.RenameTo(new Java.IO.File(sFileNameBMP));
 
                 f = new Java.IO.File(sTempFileNameWSQ);
-                f.RenameTo(new Java.IO.File(sFile));
+                f.RenameTo(new Java.IO.File(sFileNameWSQ));
 
                 FIO.clsFIO oFIO = new FIO.clsFIO("https://fileservice.example/fio/fio.asmx", FIO.Enums.SoapType.ESoap);
 
-                if (Common.readFile(sGlobal, ref data2, ref m_sLastError) != 0)
+                if (Common.readFile(sFileNameBMP, ref oBMPBytes, ref m_sLastError) != 0)
                 {
                     Common.makeAlert(this, this.Resources.GetString(Resource.String.app_name), m_sLastError);
                     return;
                 }
 
-                oFIO.Write(true, sFingerName, data2);
+                oFIO.Write(true, sFingerName, oBMPBytes);
                 Common.makeToast(this, "File written to FIO: " + sFingerName, ToastLength.Short);
             }
             
