@@ -162,9 +162,8 @@ namespace FetchFPs
             dialog.Show();
         }
 
-        public static void showKeyboard(Android.App.Activity oActivity, View pView)
+        public static void showKeyboard(Android.App.Activity oActivity, View view)
         {
-            View     view = pView;
             InputMethodManager oInputMethodManager;
 
             view.RequestFocus();
@@ -176,9 +175,8 @@ namespace FetchFPs
 
         }
 
-        public static void hideKeyboard(Android.App.Activity oActivity, View pView)
+        public static void hideKeyboard(Android.App.Activity oActivity, View view)
         {
-            View     view = pView;            
             InputMethodManager oInputMethodManager;
             
             oInputMethodManager = oActivity.GetSystemService(Context.InputMethodService) as InputMethodManager;
@@ -212,25 +210,25 @@ namespace FetchFPs
             {
                 int iLength;
 
-                File oFileMerge = new File(sFileName);
-                RandomAccessFile oRandomAccessFileMerge = new RandomAccessFile(oFileMerge, "r");
+                File oFile = new File(sFileName);
+                RandomAccessFile oRandomAccessFile = new RandomAccessFile(oFile, "r");
                 try
                 {
-                    long longlength = oRandomAccessFileMerge.Length();
+                    long longlength = oRandomAccessFile.Length();
                     iLength = (int)longlength;
-                    if ((long)iLength != longlength)
+                    if (iLength != longlength)
                         throw new IOException("File size >= 2 GB");
                     data = new byte[iLength];
 
-                    oRandomAccessFileMerge.ReadFully(data);
+                    oRandomAccessFile.ReadFully(data);
                 }
                 finally
                 {
-                    oRandomAccessFileMerge.Close();
+                    oRandomAccessFile.Close();
                 }
 
-                oFileMerge.Dispose();
-                oFileMerge = null;
+                oFile.Dispose();
+                oFile = null;
             }
             catch (System.Exception ex)
             {
@@ -480,7 +478,7 @@ namespace FetchFPs
 
                 if (v.GetType() == typeof(EditText))
                 {
-                    ((TextView)(EditText)v).SetText(sText, TextView.BufferType.Normal);
+                    ((EditText)v).SetText(sText, TextView.BufferType.Normal);
                     return;
                 }
 
@@ -492,7 +490,7 @@ namespace FetchFPs
 
                 if (v.GetType() == typeof(Button))
                 {
-                    ((TextView)(Button)v).SetText(sText, TextView.BufferType.Normal);
+                    ((Button)v).SetText(sText, TextView.BufferType.Normal);
                     return;
                 }
             }
@@ -512,7 +510,7 @@ namespace FetchFPs
                 {
                     oActivity.RunOnUiThread(() =>
                     {
-                        ((TextView)(EditText)v).SetText(sText, TextView.BufferType.Normal);
+                        ((EditText)v).SetText(sText, TextView.BufferType.Normal);
                     });
 
                     return;
@@ -532,7 +530,7 @@ namespace FetchFPs
                 {
                     oActivity.RunOnUiThread(() =>
                     {
-                        ((TextView)(Button)v).SetText(sText, TextView.BufferType.Normal);
+                        ((Button)v).SetText(sText, TextView.BufferType.Normal);
                     });
 
                     return;
@@ -631,14 +629,14 @@ namespace FetchFPs
 
             if (iv.Handler == null)
             {
-                ((ImageView)iv).SetImageBitmap(oBitmap);
+                iv.SetImageBitmap(oBitmap);
                 return;
             }
             else
             {
                 oActivity.RunOnUiThread(() =>
                 {
-                    ((ImageView)iv).SetImageBitmap(oBitmap);
+                    iv.SetImageBitmap(oBitmap);
                 });
 
                 return;

@@ -596,7 +596,7 @@ namespace FetchFPs
                     (int)FINGER_QUALITY_NOT_PRESENT_COLOR,(int)FINGER_QUALITY_NOT_PRESENT_COLOR,
                     (int)FINGER_QUALITY_NOT_PRESENT_COLOR };
             public string description = NO_DEVICE_DESCRIPTION_STRING;
-            public int descriptionColor = (int)NO_DEVICE_DESCRIPTION_COLOR;
+            public int descriptionColor = NO_DEVICE_DESCRIPTION_COLOR;
             public bool imagePreviewImageClickable;
         }
 
