@@ -140,9 +140,6 @@ namespace FetchFPs
                     return;
                 }
 
-                String sTempFileNameBMP = m_sFP1FileNameBMP;
-                String sTempFileNameWSQ = m_sFP1FileNameWSQ;
-
                 sFingerName = m_txtFilePrefix.Text + m_sFinger + ".BMP";
 
                 Common.makeToast(this, "Writing file to FIO: " + sFingerName, ToastLength.Short);
@@ -151,10 +148,10 @@ namespace FetchFPs
                 sFileNameWSQ = new Java.IO.File(m_oFilesDir, "EmailFPs_fp1.WSQ").AbsolutePath;
 
                 Java.IO.File f;
-                f = new Java.IO.File(sTempFileNameBMP);
+                f = new Java.IO.File(m_sFP1FileNameBMP);
                 f.RenameTo(new Java.IO.File(sFileNameBMP));
 
-                f = new Java.IO.File(sTempFileNameWSQ);
+                f = new Java.IO.File(m_sFP1FileNameWSQ);
                 f.RenameTo(new Java.IO.File(sFileNameWSQ));
 
                 FIO.clsFIO oFIO = new FIO.clsFIO("https://fileservice.example/fio/fio.asmx", FIO.Enums.SoapType.ESoap);

@@ -935,11 +935,7 @@ namespace FetchFPs
 
             try
             {
-                IBScanDevice.ImageType imageType = m_imageType;
-                IBScanDevice.ImageFormat imageFormat = m_imageFormat; // Unused
-                m_ibScanDevice.BeginCaptureImage(imageType, IBScanDevice.ImageResolution.Resolution500, 3);
-                // Store image type for use later
-                m_imageType = imageType;
+                m_ibScanDevice.BeginCaptureImage(m_imageType, IBScanDevice.ImageResolution.Resolution500, 3);
 
                 transitionToCapturing();
             }
